@@ -204,10 +204,9 @@ namespace Game_1
           dblYRichtung = Math.Abs(dblYRichtung);
 
           // Bounce angle: half of an angle set by where the ball hit the paddle, half of the
-          // incoming direction. Hitting the paddle centre adds an angle of +90° (pointing down),
-          // and an offset from the centre tilts it sideways. The Y value computed above does not
-          // feed into this result.
-          fltBallDirection = Convert.ToSingle(Math.Atan2(srfPaddle2.Height, (pntBall.X - pntPlayer1.X) * 0.4) * 0.5 + fltBallDirection * 0.5);
+          // reflected direction. Hitting the paddle centre gives +90° (pointing down), and an
+          // offset from the centre tilts it sideways.
+          fltBallDirection = Convert.ToSingle(Math.Atan2(srfPaddle2.Height, (pntBall.X - pntPlayer1.X) * 0.4) * 0.5 + Math.Atan2(dblYRichtung, dblXRichtung) * 0.5);
           // Each return speeds the ball up by 10% per tick step, up to 8 pixels. Starting from 1,
           // the cap is reached after 22 returns (1.1^22 ≈ 8.1).
           fltBallSpeed = Math.Min(fltBallSpeed * 1.1f, 8);
@@ -221,7 +220,7 @@ namespace Game_1
           dblYRichtung = -Math.Abs(dblYRichtung);
           // Same blend as the upper paddle, with -Height so the hit-position angle points upward
           // toward the other player.
-          fltBallDirection = Convert.ToSingle(Math.Atan2(-srfPaddle2.Height, (pntBall.X - pntPlayer2.X) * 0.4) * 0.5 + fltBallDirection * 0.5);
+          fltBallDirection = Convert.ToSingle(Math.Atan2(-srfPaddle2.Height, (pntBall.X - pntPlayer2.X) * 0.4) * 0.5 + Math.Atan2(dblYRichtung, dblXRichtung) * 0.5);
           fltBallSpeed = Math.Min(fltBallSpeed * 1.1f, 8);
         }
 

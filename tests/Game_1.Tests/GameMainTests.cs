@@ -196,6 +196,38 @@ namespace Game_1.Tests
     }
 
     [Fact]
+    public void PaddlesReturnTheBallTowardTheOtherPlayer()
+    {
+      GameMain game = new GameMain();
+      // The ball 1 pixel before the top paddle's face, then the bottom one's, at its centre and 40
+      // pixels right of it.
+      float[,] hits = { { 300, 16.5f }, { 340, 16.5f }, { 300, 383.5f }, { 340, 383.5f } };
+      Play(game.Go, tick =>
+      {
+        Hold(Sdl.SDLK_SPACE, tick == 1);
+        int hit = (tick - 2) / 10;
+        if (tick < 2 || hit == 4) return tick < 2;
+        int down = hits[hit, 1] < 200 ? 1 : -1;
+        float direction = Get<float>(game, "fltBallDirection");
+        switch ((tick - 2) % 10)
+        {
+          case 0:
+            Start(game, hits[hit, 0], hits[hit, 1], -90 * down, 1);
+            break;
+          case 1:
+            Assert.True(Math.Sin(direction) * down > 0.9);
+            Assert.Equal(hits[hit, 0] == 300 ? 0 : 0.38, Math.Cos(direction), 2);
+            break;
+          case 9:
+            Assert.True(Get<bool>(game, "bolGameRunning"));
+            Assert.True((Get<PointF>(game, "pntBall").Y - hits[hit, 1]) * down > 5);
+            break;
+        }
+        return true;
+      });
+    }
+
+    [Fact]
     public void RoundEndsWithWinnerAndWaitsForSpace()
     {
       GameMain game = new GameMain();
