@@ -297,15 +297,19 @@ namespace Game_1
       {
         //Zeige die Befehle an
         string strText = "Press Space to start a new Round.";
-        Video.Screen.Blit(BoldFont.Render(strText, Color.Green), 
+        Surface srfText = BoldFont.Render(strText, Color.Green);
+        Video.Screen.Blit(srfText, 
           new Point(Video.Screen.Width / 2 - BoldFont.SizeText(strText).Width / 2, 
           Video.Screen.Height / 2 - BoldFont.SizeText(strText).Height / 2));
+        srfText.Dispose();
 
         //Wie man steuert
         strText = "Player1: A/D | Player2: Left/Right";
-        Video.Screen.Blit(BoldFont.Render(strText, Color.ForestGreen), 
+        srfText = BoldFont.Render(strText, Color.ForestGreen);
+        Video.Screen.Blit(srfText, 
           new Point(Video.Screen.Width / 2 - BoldFont.SizeText(strText).Width / 2, 
           Video.Screen.Height / 2 - BoldFont.SizeText(strText).Height / 2 + BoldFont.LineSize));
+        srfText.Dispose();
 
         //Wenn es ein Gewinner gab, zeige die Siegermeldung an.
         if (bolPlayerWon)
@@ -315,15 +319,19 @@ namespace Game_1
           {
             case 1:
               strText = "Player 1 won the match.";
-              Video.Screen.Blit(BoldFont.Render(strText, Color.IndianRed),
+              srfText = BoldFont.Render(strText, Color.IndianRed);
+              Video.Screen.Blit(srfText,
                 new Point(Video.Screen.Width / 2 - BoldFont.SizeText(strText).Width / 2,
                 Video.Screen.Height / 2 - BoldFont.SizeText(strText).Height / 2 + BoldFont.LineSize * 2));
+              srfText.Dispose();
               break;
             case 2:
               strText = "Player 2 won the match.";
-              Video.Screen.Blit(BoldFont.Render(strText, Color.SkyBlue),
+              srfText = BoldFont.Render(strText, Color.SkyBlue);
+              Video.Screen.Blit(srfText,
                 new Point(Video.Screen.Width / 2 - BoldFont.SizeText(strText).Width / 2,
                 Video.Screen.Height / 2 - BoldFont.SizeText(strText).Height / 2 + BoldFont.LineSize * 2));
+              srfText.Dispose();
               break;
           }
         }

@@ -37,12 +37,6 @@ namespace SdlDotNet.Core
         {
           Tick(null, new TickEventArgs());
         }
-        // The GC does not see the native pixels of the surfaces that are drawn once and dropped
-        // (rendered text), so it is asked once a second to finalize them.
-        if (ticks % TicksPerSecond == 0)
-        {
-          GC.Collect();
-        }
         long wait = ticks * 1000 / TicksPerSecond - clock.ElapsedMilliseconds;
         if (wait > 0)
         {

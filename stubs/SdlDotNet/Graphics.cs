@@ -24,7 +24,7 @@ namespace SdlDotNet.Graphics
     }
   }
 
-  public class Surface
+  public class Surface : IDisposable
   {
     IntPtr handle;
     bool bolAlphaBlending;
@@ -58,6 +58,16 @@ namespace SdlDotNet.Graphics
     ~Surface()
     {
       Sdl.SDL_FreeSurface(handle);
+    }
+
+    /// <summary>
+    /// Frees the native surface now instead of at finalization.
+    /// </summary>
+    public void Dispose()
+    {
+      Sdl.SDL_FreeSurface(handle);
+      handle = IntPtr.Zero;
+      GC.SuppressFinalize(this);
     }
 
     // Tao.Sdl's SDL_Surface struct is packed for 32-bit pointers, so the fields are read here at the
