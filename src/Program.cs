@@ -271,15 +271,15 @@ namespace Game_1
 
       //Zeichne das Spielfeld.
       Video.Screen.Erase(new Rectangle(0, 0, Video.Screen.Width, Video.Screen.Height), srfBackground);
-      Video.Screen.Blit(srfPaddle1, new Point(Convert.ToInt32(pntPlayer1.X - srfPaddle2.Size.Width / 2), Convert.ToInt32(pntPlayer1.Y - srfPaddle2.Size.Height / 2)));
-      Video.Screen.Blit(srfPaddle2, new Point(Convert.ToInt32(pntPlayer2.X - srfPaddle2.Size.Width / 2), Convert.ToInt32(pntPlayer2.Y - srfPaddle2.Size.Height / 2)));
+      Video.Screen.Blit(srfPaddle1, new Point(pntPlayer1.X - srfPaddle2.Size.Width / 2, pntPlayer1.Y - srfPaddle2.Size.Height / 2));
+      Video.Screen.Blit(srfPaddle2, new Point(pntPlayer2.X - srfPaddle2.Size.Width / 2, pntPlayer2.Y - srfPaddle2.Size.Height / 2));
 
       srfBall.AlphaBlending = true;
 
       //Fußabdrücke des Balles wenn dieser schnell ist
       for (int i = 1; i < this.fltBallSpeed; i++)
       {
-        srfBall.Alpha = Convert.ToByte(Convert.ToSingle(i) / this.fltBallSpeed * 255.0f);
+        srfBall.Alpha = Convert.ToByte(i / this.fltBallSpeed * byte.MaxValue);
 
         Video.Screen.Blit(srfBall,
           new Point(Convert.ToInt32(pntBall.X - srfBall.Width / 2 - (Math.Cos(fltBallDirection) * (fltBallSpeed - i) * 3)),
