@@ -27,7 +27,7 @@ namespace Game_1
 
     byte bytPlayerWonNumber;
 
-    Random Random = new Random(System.DateTime.Now.GetHashCode());
+    Random Random = new Random(DateTime.Now.GetHashCode());
     #endregion
 
     #region Constructor
@@ -116,7 +116,7 @@ namespace Game_1
       if (Keyboard.IsKeyPressed(Key.Escape))
       {
         //Der Game-Loop wird verlassen.
-        SdlDotNet.Core.Events.QuitApplication();
+        Events.QuitApplication();
       }
 
       #region non-running game
